@@ -22,7 +22,7 @@ using MovieMaker.Models.JsonModels;
 using MovieMaker.Models.Interfaces;
 using MovieMaker.UICommon.Dialog;
 using MovieMaker.Models.Model;
-using MVVMLight.Messaging;
+using GalaSoft.MvvmLight.Messaging;
 using MovieMaker.Infrastructure.Interfaces;
 using MovieMaker.Common.Base;
 using MovieMaker.Communication;

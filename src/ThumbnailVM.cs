@@ -453,7 +453,7 @@ namespace MovieMaker.SplitTrimModule
             }
             catch (Exception ex)
             {
-                m_logger.Log(LogType.Error, ex.Message, ex);
+                m_logger.Log(LogType.ERROR, ex.Message, ex);
                 return null;
             }
 
@@ -496,7 +496,7 @@ namespace MovieMaker.SplitTrimModule
             {
                 if (!File.Exists(outFile))
                 {
-                    m_logger.Log(LogType.Info, "Screenshot file does not exist,FrameNo:" + index, null);
+                    m_logger.Log(LogType.INFO, "Screenshot file does not exist,FrameNo:" + index, null);
                     return;
                 }
                 // Adds the image only if the list is still empty, under the same lock and check as
