@@ -1,27 +1,64 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Pipes;
 using MovieMaker.Communication.ITF;
+using Newtonsoft.Json;
 
 namespace MovieMaker.Communication
 {
     /// <summary>
-    /// Sends commands to the media player processes.
+    /// Sends commands to the media player processes: one JSON line over the pipe of the port, one
+    /// line of reply.
     /// </summary>
     public class IPCContainer
     {
+        public static string PipeName(EPort port)
+        {
+            return "MovieMaker." + port;
+        }
+
         public CommandModel BuildCommand(MovieCommand command, object content, bool isSync = false)
         {
-            throw new NotImplementedException();
+            return new CommandModel
+            {
+                Command = command,
+                Content = content,
+                IsSync = isSync,
+            };
         }
 
+        /// <summary>
+        /// The actions are carried out in their order.
+        /// </summary>
         public CommandModel BuildMultActionCommand(List<IAction> actions)
         {
-            throw new NotImplementedException();
+            return BuildCommand(MovieCommand.IPC_CMD_MULTACTION, actions);
         }
 
+        /// <summary>
+        /// The player's reply, or null when nothing answers within timeout ms.
+        /// </summary>
         public string Send(EPort port, CommandModel command, int timeout)
         {
-            throw new NotImplementedException();
+            var watch = Stopwatch.StartNew();
+            try
+            {
+                using (var pipe = new NamedPipeClientStream(".", PipeName(port), PipeDirection.InOut, PipeOptions.Asynchronous))
+                {
+                    pipe.Connect(timeout);
+                    var writer = new StreamWriter(pipe);
+                    writer.WriteLine(JsonConvert.SerializeObject(command));
+                    writer.Flush();
+                    var reply = new StreamReader(pipe).ReadLineAsync();
+                    return reply.Wait(Math.Max(0, timeout - (int)watch.ElapsedMilliseconds)) ? reply.Result : null;
+                }
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
     }
 
@@ -29,7 +66,7 @@ namespace MovieMaker.Communication
     {
         public static bool ToBoolean(this string reply)
         {
-            throw new NotImplementedException();
+            return string.Equals(reply, "true", StringComparison.OrdinalIgnoreCase);
         }
     }
 }
