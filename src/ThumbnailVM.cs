@@ -44,7 +44,7 @@ namespace MovieMaker.SplitTrimModule
         /// Pixel width of one thumbnail slot; the visible length is divided into slots of this
         /// size.
         /// </summary>
-        public readonly int ImageWidth = 60;
+        public int ImageWidth { get; } = 60;
         protected ThumbnailVM(ILog in_logger, IPCContainer in_ipcContainer)
         {
             m_logger = in_logger;
@@ -436,8 +436,9 @@ namespace MovieMaker.SplitTrimModule
                                 var fs = File.OpenRead(imgPath);
                                 if (ImgFiles.Count > i)
                                 {
-                                    // 在添加之前，确保前面的一帧已经被释放
+                                    // 先释放这个位置上前面的一帧，再把新的一帧放进去
                                     ImgFiles[i].Dispose();
+                                    ImgFiles[i] = fs;
                                 }
                                 else
                                 {

@@ -37,10 +37,12 @@ namespace MovieMaker.SplitTrimModule
         public int TickEndIndex { get; set; }
 
         /// <summary>
-        /// Every tenth tick is long and labelled with its frame number.
+        /// Every tenth tick is long and labelled with its frame number. The transparent fill makes
+        /// the whole bar take clicks and drags.
         /// </summary>
         protected override void OnRender(DrawingContext dc)
         {
+            dc.DrawRectangle(Brushes.Transparent, null, new Rect(RenderSize));
             if (TickFrequency <= 0)
             {
                 return;
