@@ -438,8 +438,8 @@ namespace MovieMaker.SplitTrimModule
 				if (this.PlayManager != null)
 					PlayManager.ResizeWin((int)this.wfHost.ActualWidth, (int)this.wfHost.ActualHeight);
 			};
-			m_playingStyle = FindResource("SplitTrimNewStyle.btnStylePause") as Style;
-			m_pauseStyle = FindResource("SplitTrimNewStyle.btnStylePlay") as Style;
+			m_playingStyle = FindResource("SplitTrimNewStyle.btnStylePlay") as Style;
+			m_pauseStyle = FindResource("SplitTrimNewStyle.btnStylePause") as Style;
 			// The window is its own binding source for the visibility, width and position
 			// properties used in the XAML.
 			this.DataContext = this;
@@ -486,12 +486,14 @@ namespace MovieMaker.SplitTrimModule
 
 		/// <summary>
 		/// Init needs ZoomInfo, which is null until the window is loaded. The first segment starts
-		/// selected so Delete is available at once.
+		/// selected so Delete is available at once, and its thumbnail, which OK hands back, is
+		/// taken at once.
 		/// </summary>
 		void SplitTrimNew_Loaded(object sender, RoutedEventArgs e)
 		{
 			this.Init();
 			this.RenderTimeLine(timeBar, this.sc);
+			this.LoadDataFactory();
 			if (SplitClips.Count != 0)
 			{
 				this.SelectedClip = SplitClips.FirstOrDefault().View as ThumbnailView;
@@ -1158,7 +1160,7 @@ namespace MovieMaker.SplitTrimModule
 					return;
 				}
 
-				TrimViewModel.ClipContent.In = m_trimStartNo.ToString();
+				TrimViewModel.ClipContent.In = (int.Parse(m_clipIn) + m_trimStartNo).ToString();
 				// The end is capped at TotalFrame, the last frame number + 1, before it is written
 				// back.
 				if (m_trimEndNo > TotalFrame)
@@ -1166,7 +1168,7 @@ namespace MovieMaker.SplitTrimModule
 					m_trimEndNo = TotalFrame;
 				}
 
-				TrimViewModel.ClipContent.Out = m_trimEndNo.ToString();
+				TrimViewModel.ClipContent.Out = (int.Parse(m_clipIn) + m_trimEndNo).ToString();
 				m_splitService.VideoTrim = TrimViewModel.ClipContent;
 			}
 			this.Result = true;
@@ -1237,7 +1239,7 @@ namespace MovieMaker.SplitTrimModule
 			if (e.HorizontalChange == 0)
 				return;
 			m_isSliderBEnd = false;
-			this.m_sliderADragEventQueue.Clear();
+			this.m_sliderBDragEventQueue.Clear();
 			this.PlayManager.Seek(this.CurrentFrameNo);
 			int clipCurrentFrameNo = PlayManager.CurrentFrameNo;
 			int totalFrameNo = PlayManager.TotalFrameNo;
