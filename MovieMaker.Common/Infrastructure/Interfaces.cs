@@ -13,7 +13,7 @@ namespace MovieMaker.Infrastructure.Interfaces
     /// </summary>
     public interface IUserOperateData
     {
-        void GeneralOperate(string operate, string detail, bool isSuccess);
+        void GeneralOperate(string operate, string detail, bool isError);
     }
 
     public interface IFileOpration
