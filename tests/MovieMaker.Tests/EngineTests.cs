@@ -65,10 +65,12 @@ namespace MovieMaker.Tests
         }
 
         [Fact]
-        public void OpeningAClipOfTwentyFramesEndsAtFrameNineteen()
+        public void OpeningAClipOfTwentyFramesEndsAtFrameNineteenUntilIdle()
         {
             Assert.Equal(19, m_player.TotalFrameNo);
             Assert.Equal(PlayStatus.Pause, m_player.Status);
+            Assert.True(Send(MovieCommand.IPC_CMD_FULLSPLIT_IDLE, null));
+            Assert.Equal(-1, m_player.TotalFrameNo);
         }
 
         [Fact]
