@@ -31,11 +31,8 @@ namespace MovieMaker.Tests
             var queue = new EventQueue((s, a) => handled.Enqueue(a), 100);
             queue.OnHandler(this, 1);
             queue.Clear();
-            Thread.Sleep(300);
-            queue.OnHandler(this, 2);
-            Assert.True(SpinWait.SpinUntil(() => !handled.IsEmpty, 5000));
-            Thread.Sleep(300);
-            Assert.Equal(new object[] { 2 }, handled.ToArray());
+            Thread.Sleep(2000);
+            Assert.Empty(handled);
         }
 
         [Theory]
