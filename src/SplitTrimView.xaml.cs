@@ -380,9 +380,9 @@ namespace MovieMaker.SplitTrimModule
 		#region construct
 
 		/// <summary>
-		/// In and Out both go through int.Parse, so non-numeric values throw here. Only this
-		/// constructor sets srcClipContent. CreateTrackAndAddClip, AddTrimClip, the transition
-		/// lookups and IsTrimSuccess all read it.
+		/// In and Out both go through int.Parse, so non-numeric values throw here. This
+		/// constructor hands in srcClipContent; the other makes one from the raw model.
+		/// CreateTrackAndAddClip, AddTrimClip, the transition lookups and IsTrimSuccess all read it.
 		/// </summary>
 		public SplitTrimView(AddClipContent srcClipContent, ISplitTrimable splitService)
 			: this(srcClipContent.RawModel, int.Parse(srcClipContent.In), int.Parse(srcClipContent.Out), splitService)
@@ -399,6 +399,7 @@ namespace MovieMaker.SplitTrimModule
 			RawModel = rawModel;
 			m_splitService = splitService;
 			m_filePath = rawModel.PreviewPath;
+			srcClipContent = new AddClipContent { Resource = rawModel.PreviewPath, MltService = "avformat", RawModel = rawModel };
 		}
 
 		ILog m_logger;
