@@ -1105,8 +1105,8 @@ namespace MovieMaker.SplitTrimModule
 		/// <summary>
 		/// Stops playback and hands the result to m_splitService. Split mode sends one tuple per
 		/// segment (source In, source Out, thumbnail path, input file). Trim mode sends the trim
-		/// clip with its new In and Out. A failed check disposes the view models and returns with
-		/// Result unset and the window still open.
+		/// clip with its new In and Out. A failed check returns with Result unset and the window
+		/// still open, its segments as they were.
 		/// </summary>
 		private void OKHandler(object sender, MouseButtonEventArgs e)
 		{
@@ -1141,7 +1141,6 @@ namespace MovieMaker.SplitTrimModule
 				});
 				if (!IsSplitSuccess(splitRs))
 				{
-					Dispose();
 					return;
 				}
 				m_splitService.VideoSliceSource = splitRs;
@@ -1157,7 +1156,6 @@ namespace MovieMaker.SplitTrimModule
 
 				if (!IsTrimSuccess(m_trimStartNo, m_trimEndNo))
 				{
-					Dispose();
 					return;
 				}
 
