@@ -195,8 +195,8 @@ namespace MovieMaker.SplitTrimModule
 
         bool m_isLoadSinglePic = false;
         /// <summary>
-        /// Snapshots only the clip's In frame, and only on the first call; later calls just update
-        /// the frame length on the UI thread.
+        /// Snapshots only the clip's In frame, and only until one snapshot is written; later calls
+        /// just update the frame length on the UI thread.
         /// </summary>
         public void LoadSingleData(double oneFrameLen)
         {
@@ -231,8 +231,12 @@ namespace MovieMaker.SplitTrimModule
                             };
                             var cmd = m_ipcContainer.BuildCommand(MovieCommand.Snapshot, content, true);
                             // Waits up to 60000 ms for the media player to write the file before
-                            // it is opened.
-                            m_ipcContainer.Send(EPort.PART_MEDIAPLAYER, cmd, 60000).ToBoolean();
+                            // it is opened; if it writes none, a later call tries again.
+                            if (!m_ipcContainer.Send(EPort.PART_MEDIAPLAYER, cmd, 60000).ToBoolean())
+                            {
+                                m_isLoadSinglePic = false;
+                                return;
+                            }
                             lock (_lock)
                             {
                                 // Re-checked under the lock because GetThumb2 also adds the first
