@@ -524,10 +524,12 @@ namespace MovieMaker.SplitTrimModule
         }
 
         /// <summary>
-        /// Streams are disposed only when View is set; the list is then cleared on the UI thread.
+        /// A running load is cancelled first. Streams are disposed only when View is set; the list
+        /// is then cleared on the UI thread.
         /// </summary>
         public void Dispose()
         {
+            this.Cts.Cancel();
             if (this.ImgFiles != null)
             {
                 if (View != null)
