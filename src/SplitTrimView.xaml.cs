@@ -1780,7 +1780,8 @@ namespace MovieMaker.SplitTrimModule
             this.Splited = true;
             List<IAction> multActionList = new List<IAction>();
             // Shortening the first clip and adding the second go out as one multi-action command.
-            // The new clip joins the track list only if Send reports success.
+            // The new clip joins the track list only if Send reports success; otherwise the first
+            // clip gets its old end back, so no frames drop out of the segments.
             JsonActionBase actionContentV = new JsonActionBase(MovieCommand.IPC_CMD_FULLSPLIT_ALERT_CLIP, AlertCxit);
             JsonActionBase actionContentClip = new JsonActionBase(MovieCommand.IPC_CMD_ADD_CLIP, addClipContent);
             multActionList.Add(actionContentV);
@@ -1789,6 +1790,14 @@ namespace MovieMaker.SplitTrimModule
             if (m_ipcContainer.Send(m_ePort, cmm, 1000 * 60).ToBoolean())
             {
                 AddToTrack(clipVM, cutIndex + 1);
+            }
+            else
+            {
+                currentClip.TrackOut = firstClipTrackOut;
+                currentClip.ClipContent.Out = oldOutFrame;
+                currentClip.FrameNo = firstClipTrackOut - currentClip.TrackIn + 1;
+                currentClip.Width = currentClip.FrameNo * OneFrameWidth;
+                return;
             }
 
             // Every clip boundary (each TrackIn and the frame after each TrackOut) is recorded,
