@@ -423,16 +423,16 @@ namespace MovieMaker.SplitTrimModule
 			this.Owner = Application.Current.MainWindow;
 			this.FocusVisualStyle = null;
 			m_trackZoomEventQueue = new EventQueue(ZoomHandler, 20);
-			m_sliderADragEventQueue = new EventQueue(SiliderADragHandler, 50);
-			m_sliderBDragEventQueue = new EventQueue(SiliderBDragHandler, 50);
+			m_sliderADragEventQueue = new EventQueue(SliderADragHandler, 50);
+			m_sliderBDragEventQueue = new EventQueue(SliderBDragHandler, 50);
 			TrimStartWidth = TrimEndWidth = 0;
 			BrushConverter bc = new BrushConverter();
 			this.m_defaultBrush = (Brush)bc.ConvertFromString("#707070");
 			this.m_selectedBrush = (Brush)bc.ConvertFromString("#729acc");
 			this.m_defaultBorderBrush = (Brush)bc.ConvertFromString("#707070");
 			this.m_selectedBorderBrush = (Brush)bc.ConvertFromString("#729acc");
-			this.Loaded += new RoutedEventHandler(SplitTrimNew_Loaded);
-			this.Closed += new EventHandler(SplitTrimNew_Closed);
+			this.Loaded += new RoutedEventHandler(SplitTrimView_Loaded);
+			this.Closed += new EventHandler(SplitTrimView_Closed);
 			// The player draws into the hosted PictureBox, so its output size follows the host.
 			this.wfHost.SizeChanged += (s, e) =>
 			{
@@ -465,7 +465,7 @@ namespace MovieMaker.SplitTrimModule
 		/// player side the split session is idle. Failures there are only logged. Last, dispose the
 		/// host that holds the render surface.
 		/// </summary>
-		void SplitTrimNew_Closed(object sender, EventArgs e)
+		void SplitTrimView_Closed(object sender, EventArgs e)
 		{
 			this.Dispose();
 			splitTrack.Children.Clear();
@@ -490,7 +490,7 @@ namespace MovieMaker.SplitTrimModule
 		/// selected so Delete is available at once, and its thumbnail, which OK hands back, is
 		/// taken at once.
 		/// </summary>
-		void SplitTrimNew_Loaded(object sender, RoutedEventArgs e)
+		void SplitTrimView_Loaded(object sender, RoutedEventArgs e)
 		{
 			this.Init();
 			this.RenderTimeLine(timeBar, this.sc);
@@ -558,11 +558,11 @@ namespace MovieMaker.SplitTrimModule
 			PlayManager.OnPlayProgressChanged += PlayManager_OnPlayProgressChanged;
 			PlayManager.OnPlayStatusChanged += PlayManager_OnPlayStatusChanged;
 			CreateTrackAndAddClip();
-			// Clip length is TotalFrameNo / Fps; time3 keeps only hours, minutes and seconds for
-			// the box.
-			TimeSpan time2 = TimeSpan.FromSeconds(PlayManager.TotalFrameNo / RawModel.Fps);
-			TimeSpan time3 = new TimeSpan(time2.Hours, time2.Minutes, time2.Seconds);
-			this.endTime.Text = time3.ToString();
+			// Clip length is TotalFrameNo / Fps; shownTime keeps only hours, minutes and seconds
+			// for the box.
+			TimeSpan clipLength = TimeSpan.FromSeconds(PlayManager.TotalFrameNo / RawModel.Fps);
+			TimeSpan shownTime = new TimeSpan(clipLength.Hours, clipLength.Minutes, clipLength.Seconds);
+			this.endTime.Text = shownTime.ToString();
 			this.m_trimStartNo = 0;
 			// The trim range starts as the whole clip.
 			this.m_trimEndNo = PlayManager.TotalFrameNo;
@@ -749,14 +749,14 @@ namespace MovieMaker.SplitTrimModule
 		{
 			var currFrame = PlayManager.CurrentFrameNo;
 			var totalFrame = PlayManager.TotalFrameNo;
-			bool clipDurition = false;
+			bool clipLongEnough = false;
 			if (TrimViewModel != null)
 			{
-				clipDurition = int.Parse(this.TrimViewModel.ClipContent.Out) - int.Parse(this.TrimViewModel.ClipContent.In) + 1 >= 3;
+				clipLongEnough = int.Parse(this.TrimViewModel.ClipContent.Out) - int.Parse(this.TrimViewModel.ClipContent.In) + 1 >= 3;
 			}
 			if (m_btnStartCompleted == false)
 			{
-				if (clipDurition == true)
+				if (clipLongEnough == true)
 				{
 					if (m_isSliderBEnd)
 					{
@@ -793,7 +793,7 @@ namespace MovieMaker.SplitTrimModule
 			}
 			if (m_btnEndCompleted == false)
 			{
-				if (clipDurition == true)
+				if (clipLongEnough == true)
 				{
 					if (currFrame == m_trimStartNo)
 					{
@@ -931,10 +931,10 @@ namespace MovieMaker.SplitTrimModule
 			{
 				playStart = m_trimStartNo;
 			}
-			int CurFramNo = this.PlayManager.CurrentFrameNo;
-			if (playStart < CurFramNo)
+			int curFrameNo = this.PlayManager.CurrentFrameNo;
+			if (playStart < curFrameNo)
 			{
-				if (this.IsTrim == Visibility.Visible && CurFramNo >= m_trimEndNo)
+				if (this.IsTrim == Visibility.Visible && curFrameNo >= m_trimEndNo)
 				{
 					PlayManager.Seek(m_trimStartNo);
 				}
@@ -1217,10 +1217,10 @@ namespace MovieMaker.SplitTrimModule
 			// This counts the frames from the trim end to the last frame. With TotalFrameNo 999
 			// and the end at 900 that is 100 frames: 20 px at 0.2 px per frame, drawn from 180 px.
 			// An end on the last frame leaves no shade.
-			int inDilexer = PlayManager.TotalFrameNo - m_trimEndNo + 1;
+			int endShadeFrames = PlayManager.TotalFrameNo - m_trimEndNo + 1;
 			if (PlayManager.TotalFrameNo == m_trimEndNo)
-				inDilexer = 0;
-			TrimEndWidth = inDilexer * OneFrameWidth;
+				endShadeFrames = 0;
+			TrimEndWidth = endShadeFrames * OneFrameWidth;
 			TrimBBLeft = m_trimEndNo * OneFrameWidth;
 		}
 
@@ -1722,13 +1722,13 @@ namespace MovieMaker.SplitTrimModule
             var oldOutFrame = currentClip.ClipContent.Out;
 
             // Example: a clip on track 0..249 with source In 100, Out 349, cut at frame 60.
-            // firstClipFrames = 60, TrackOut becomes 59 and clip_In = 60 + 100 - 1 = 159. The
-            // first part keeps source 100..159, and the second gets 160..349 on track 60..249.
-            int clip_In = firstClipFrames + int.Parse(currentClip.ClipContent.In) - 1;
-            currentClip.ClipContent.Out = clip_In.ToString();
+            // firstClipFrames = 60, TrackOut becomes 59 and firstClipOut = 60 + 100 - 1 = 159.
+            // The first part keeps source 100..159, and the second gets 160..349 on track 60..249.
+            int firstClipOut = firstClipFrames + int.Parse(currentClip.ClipContent.In) - 1;
+            currentClip.ClipContent.Out = firstClipOut.ToString();
 
             //Set the content of the command passed to the core
-            AlertClip AlertCxit = new AlertClip
+            AlertClip alertClip = new AlertClip
             {
                 ID = currentClip.ClipContent.ID,
                 Index = cutIndex,
@@ -1749,7 +1749,7 @@ namespace MovieMaker.SplitTrimModule
             //修改第二段真实轨道的content的长度
             AddClipContent addClipContent = new AddClipContent
             {
-                In = ((clip_In + 1).ToString()),
+                In = ((firstClipOut + 1).ToString()),
                 Out = oldOutFrame,
                 Index = cutIndex + 1,
                 MltService = currentClip.ClipContent.MltService,
@@ -1782,7 +1782,7 @@ namespace MovieMaker.SplitTrimModule
             // Shortening the first clip and adding the second go out as one multi-action command.
             // The new clip joins the track list only if Send reports success; otherwise the first
             // clip gets its old end back, so no frames drop out of the segments.
-            JsonActionBase actionContentV = new JsonActionBase(MovieCommand.IPC_CMD_FULLSPLIT_ALERT_CLIP, AlertCxit);
+            JsonActionBase actionContentV = new JsonActionBase(MovieCommand.IPC_CMD_FULLSPLIT_ALERT_CLIP, alertClip);
             JsonActionBase actionContentClip = new JsonActionBase(MovieCommand.IPC_CMD_ADD_CLIP, addClipContent);
             multActionList.Add(actionContentV);
             multActionList.Add(actionContentClip);
@@ -1845,15 +1845,15 @@ namespace MovieMaker.SplitTrimModule
                 return;
             }
             (sender as Button).IsEnabled = false;
-            ThumbnailVM userControl = this.SplitClips[index];
-            int currentClipDiffer = int.Parse(userControl.ClipContent.Out) - int.Parse(userControl.ClipContent.In) + 1;
+            ThumbnailVM deletedClip = this.SplitClips[index];
+            int deletedFrames = int.Parse(deletedClip.ClipContent.Out) - int.Parse(deletedClip.ClipContent.In) + 1;
             // Example: deleting a 60-frame segment moves a following segment from track 60..249 to
             // 0..189. The source In and Out stay unchanged.
             for (int i = index + 1; i < this.SplitClips.Count; i++)
             {
                 var clipVM = this.SplitClips[i];
-                clipVM.TrackIn -= currentClipDiffer;
-                clipVM.TrackOut -= currentClipDiffer;
+                clipVM.TrackIn -= deletedFrames;
+                clipVM.TrackOut -= deletedFrames;
             }
 
             this.SplitClips[index].Dispose();
@@ -2069,11 +2069,11 @@ namespace MovieMaker.SplitTrimModule
                 return;
             }
 
-            int inDilexer = PlayManager.TotalFrameNo - m_trimEndNo + 1;
+            int endShadeFrames = PlayManager.TotalFrameNo - m_trimEndNo + 1;
             // No end shade when the count sits one past the last frame.
             if (PlayManager.TotalFrameNo == m_currentFrameCount - 1)
-                inDilexer = 0;
-            TrimEndWidth = inDilexer * OneFrameWidth;
+                endShadeFrames = 0;
+            TrimEndWidth = endShadeFrames * OneFrameWidth;
             TrimBBLeft = m_trimEndNo * OneFrameWidth;
             m_isSliderBEnd = true;
             m_btnEndCompleted = true;
@@ -2299,11 +2299,11 @@ namespace MovieMaker.SplitTrimModule
            int totalFrame, int tickStart, int tickEnd, TimeTickBar timeBarInfo)
         {
 
-            // realOneTickLen is the width of one frame. The timeline spans totalFrame + 5 frames,
+            // oneFrameLen is the width of one frame. The timeline spans totalFrame + 5 frames,
             // and at least the screen's working width plus 100 px. For 1000 frames at 0.2 px that
             // is 201 px, widened to 2020 on a 1920 px screen, giving 405 ticks.
-            double realOneTickLen = oneBoxLen * 1.0 / oneBoxFrame;
-            double realTotalLen = (totalFrame + 5) * realOneTickLen;
+            double oneFrameLen = oneBoxLen * 1.0 / oneBoxFrame;
+            double realTotalLen = (totalFrame + 5) * oneFrameLen;
             System.Windows.Forms.Screen s = System.Windows.Forms.Screen.FromHandle(playPanel.Handle);
             if (realTotalLen < s.WorkingArea.Width)
             {
@@ -2349,7 +2349,7 @@ namespace MovieMaker.SplitTrimModule
 
         private EventQueue m_trackZoomEventQueue;
 
-        private void ZoomHandler(object obj, object agrs)
+        private void ZoomHandler(object obj, object args)
         {
             // Runs on the UI thread. A thumb parked past the end stays there after the zoom.
             this.Dispatcher.Invoke(new Action(() =>
@@ -2374,7 +2374,7 @@ namespace MovieMaker.SplitTrimModule
         //滑条a拖动事件处理
         private EventQueue m_sliderADragEventQueue;
 
-        private void SiliderADragHandler(object obj, object args)
+        private void SliderADragHandler(object obj, object args)
         {
             if (args == null)
                 return;
@@ -2384,7 +2384,7 @@ namespace MovieMaker.SplitTrimModule
         //滑条b拖动处理
         private EventQueue m_sliderBDragEventQueue;
 
-        private void SiliderBDragHandler(object obj, object args)
+        private void SliderBDragHandler(object obj, object args)
         {
             if (args == null)
                 return;
