@@ -239,8 +239,8 @@ namespace MovieMaker.SplitTrimModule
                             }
                             lock (_lock)
                             {
-                                // Re-checked under the lock because GetThumb2 also adds the first
-                                // image when the list is empty; only one stream is kept.
+                                // Re-checked under the lock because GetThumbByFfmpeg also adds the
+                                // first image when the list is empty; only one stream is kept.
                                 if (ImgFiles.Count == 0)
                                 {
                                     var fs = File.OpenRead(imgPath);
@@ -494,7 +494,7 @@ namespace MovieMaker.SplitTrimModule
             return bret;
         }
         // 交给ffmpeg来生成图片数据
-        void GetThumb2(int index, string inputFile, string outFile)
+        void GetThumbByFfmpeg(int index, string inputFile, string outFile)
         {
             FfmpegUtl utl = new FfmpegUtl();
             utl.CompletedEvent += new Action<string>((s =>
