@@ -617,15 +617,13 @@ namespace MovieMaker.SplitTrimModule
 				m_fileOpration.ReadFilesInfo(new List<string> { m_filePath });
 				RawModel = m_fileOpration.materialList[0];
 			}
-			string clipResource = srcClipContent.Resource;
-			string mltService = srcClipContent.MltService;
 			AddClipContent contentClip = new AddClipContent
 			{
 				In = m_clipIn,
 				Out = m_clipOut,
 				Index = 0,
-				MltService = mltService,
-				Resource = clipResource,
+				MltService = srcClipContent.MltService,
+				Resource = srcClipContent.Resource,
 				Title = RawModel.DisplayName,
 				Type = ClipType.Video.ToString(),
 				TrackID = "Track0",
@@ -641,7 +639,6 @@ namespace MovieMaker.SplitTrimModule
 			var zoomInfo = this.ZoomInfo;
 			int inOutDiff = int.Parse(contentClip.Out) - int.Parse(contentClip.In) + 1;
 			m_oneTickWidth = zoomInfo.Item1;
-			int oneTickFrame = zoomInfo.Item2;
 			ThumbnailView defaultClip = new ThumbnailView();
 			defaultClip.MouseLeftButtonDown += (ss, ee) =>
 			{
@@ -653,7 +650,7 @@ namespace MovieMaker.SplitTrimModule
 			clipVM.InputFile = contentClip.RawModel.PreviewPath;
 			clipVM.TrackIn = 0;
 			// TrackOut is the length - 1: source In 100, Out 349 gives 250 frames on track 0..249.
-			clipVM.TrackOut = int.Parse(contentClip.Out) - int.Parse(contentClip.In) + 1 - 1;
+			clipVM.TrackOut = inOutDiff - 1;
 			clipVM.View = defaultClip;
 			defaultClip.DataContext = clipVM;
 			clipVM.ClipContent = contentClip;
@@ -685,15 +682,13 @@ namespace MovieMaker.SplitTrimModule
 				m_fileOpration.ReadFilesInfo(new List<string> { m_filePath });
 				RawModel = m_fileOpration.materialList[0];
 			}
-			string clipResource = RawModel.PreviewPath;
-			string mltService = "avformat";
 			AddClipContent contentClip = new AddClipContent
 			{
 				In = m_clipIn,
 				Out = m_clipOut,
 				Index = 0,
-				MltService = mltService,
-				Resource = clipResource,
+				MltService = "avformat",
+				Resource = RawModel.PreviewPath,
 				Title = RawModel.DisplayName,
 				Type = ClipType.Video.ToString(),
 				TrackID = "Track0",
@@ -705,7 +700,6 @@ namespace MovieMaker.SplitTrimModule
 			var zoomInfo = this.ZoomInfo;
 			int inOutDiff = int.Parse(contentClip.Out) - int.Parse(contentClip.In) + 1;
 			m_oneTickWidth = zoomInfo.Item1;
-			int oneTickFrame = zoomInfo.Item2;
 			ThumbnailView defaultClip = new ThumbnailView();
 			defaultClip.MouseLeftButtonDown += (ss, ee) =>
 			{
@@ -716,7 +710,7 @@ namespace MovieMaker.SplitTrimModule
 
 			clipVM.InputFile = contentClip.RawModel.PreviewPath;
 			clipVM.TrackIn = 0;
-			clipVM.TrackOut = int.Parse(contentClip.Out) - int.Parse(contentClip.In) + 1 - 1;
+			clipVM.TrackOut = inOutDiff - 1;
 			clipVM.View = defaultClip;
 			defaultClip.DataContext = clipVM;
 			clipVM.ClipContent = contentClip;
@@ -1482,11 +1476,10 @@ namespace MovieMaker.SplitTrimModule
 				e.Handled = true;
 				return;
 			}
-			double realHoffset = sALeft;
 			// This inverts the thumb placement. A left of 95 with a 10 px thumb at 0.2 px per
 			// frame gives (95 + 5) / 0.2 = frame 500. The cast truncates, so any point within a
 			// frame selects that frame.
-			CurrentFrameNo = (int)((realHoffset + SliderWidth / 2) / OneFrameWidth);
+			CurrentFrameNo = (int)((sALeft + SliderWidth / 2) / OneFrameWidth);
 			m_currentFrameCount = CurrentFrameNo;
 			SliderALeft = sALeft;
 
@@ -1608,13 +1601,12 @@ namespace MovieMaker.SplitTrimModule
             try
             {
                 String filePath = srcClipContent.Resource;
-                String mltService = srcClipContent.MltService;
                 AddClipContent contentClip = new AddClipContent
                 {
                     In = m_clipIn,
                     Out = m_clipOut,
                     Index = 0,
-                    MltService = mltService,
+                    MltService = srcClipContent.MltService,
                     Resource = filePath,
                     Title = RawModel.EffectName,
                     Type = ClipType.Video.ToString(),
@@ -1622,9 +1614,7 @@ namespace MovieMaker.SplitTrimModule
                     RawModel = RawModel
                 };
 
-                var zoomInfo = this.ZoomInfo;
-                int startFrameNo = int.Parse(m_clipOut);
-                int inOutDiff = startFrameNo - int.Parse(m_clipIn) + 1;
+                int inOutDiff = int.Parse(m_clipOut) - int.Parse(m_clipIn) + 1;
                 this.trimTrack.Children.Clear();
                 if (TrimViewModel != null)
                 {
@@ -1635,10 +1625,10 @@ namespace MovieMaker.SplitTrimModule
                 view.MainBorder.Background = this.m_selectedBrush;
                 view.MainBorder.BorderBrush = this.m_selectedBorderBrush;
                 TrimViewModel = new ThumbnailVM(inOutDiff,
-                    zoomInfo.Item1 * 1.0 / zoomInfo.Item2, m_logger, m_ipcContainer);
+                    OneFrameWidth, m_logger, m_ipcContainer);
                 TrimViewModel.InputFile = filePath;
                 TrimViewModel.TrackIn = 0;
-                TrimViewModel.TrackOut = int.Parse(contentClip.Out) - int.Parse(contentClip.In) + 1 - 1;
+                TrimViewModel.TrackOut = inOutDiff - 1;
                 TrimViewModel.ClipContent = contentClip;
                 TrimViewModel.View = view;
                 view.DataContext = TrimViewModel;
@@ -1762,7 +1752,6 @@ namespace MovieMaker.SplitTrimModule
             var zoomInfo = this.ZoomInfo;
             int inOutDiff = int.Parse(addClipContent.Out) - int.Parse(addClipContent.In) + 1;
             m_oneTickWidth = zoomInfo.Item1;
-            int oneTickFrame = zoomInfo.Item2;
             ThumbnailView view = new ThumbnailView();
             view.MouseLeftButtonDown += (ss, ee) =>
             {
@@ -2292,7 +2281,7 @@ namespace MovieMaker.SplitTrimModule
             var oneBoxLen = zoomInfo.Item1;
             int tickStart = (int)scViewer.HorizontalOffset / oneBoxLen;
             int tickEnd = (int)((scViewer.ViewportWidth + scViewer.HorizontalOffset) / oneBoxLen + 1);
-            this.RenderTimeLineCore(oneBoxFrame, (int)oneBoxLen, this.TotalFrame, tickStart, tickEnd, timeBar);
+            this.RenderTimeLineCore(oneBoxFrame, oneBoxLen, this.TotalFrame, tickStart, tickEnd, timeBar);
         }
 
         private void RenderTimeLineCore(int oneBoxFrame, int oneBoxLen,
@@ -2309,7 +2298,7 @@ namespace MovieMaker.SplitTrimModule
             {
                 realTotalLen = s.WorkingArea.Width + 100;
             }
-            int tickCount = (int)(realTotalLen * 1.0 / oneBoxLen + 1);
+            int tickCount = (int)(realTotalLen / oneBoxLen + 1);
             // TimeLineWidth sizes both canvases through binding, which changes the scroll extent.
             this.TimeLineWidth = realTotalLen;
             timeBarInfo.TickCount = tickCount;
@@ -2545,11 +2534,6 @@ namespace MovieMaker.SplitTrimModule
                 currentframeNo = totalFrame;
                 m_currentFrameCount = currentframeNo;
             }
-            var seekCmd = MovieCommand.IPC_CMD_SEEK;
-            if (PlayManager.Status == PlayStatus.Play)
-            {
-                seekCmd = MovieCommand.IPC_CMD_SEEK;
-            }
             if (m_currentFrameCount < totalFrame)
             {
                 this.m_isSliderAEnd = false;
@@ -2558,7 +2542,7 @@ namespace MovieMaker.SplitTrimModule
             {
                 this.m_isSliderAEnd = true;
             }
-            PlayManager.Seek(currentframeNo, seekCmd);
+            PlayManager.Seek(currentframeNo, MovieCommand.IPC_CMD_SEEK);
             SetSliderALeft(m_currentFrameCount);
         }
 
@@ -2624,11 +2608,6 @@ namespace MovieMaker.SplitTrimModule
                 m_currentFrameCount = currentframeNo;
             }
 
-            var seekCmd = MovieCommand.IPC_CMD_SEEK;
-            if (PlayManager.Status == PlayStatus.Play)
-            {
-                seekCmd = MovieCommand.IPC_CMD_SEEK;
-            }
             if (m_currentFrameCount < totalFrame)
             {
                 this.m_isSliderBEnd = false;
@@ -2637,7 +2616,7 @@ namespace MovieMaker.SplitTrimModule
             {
                 this.m_isSliderBEnd = true;
             }
-            PlayManager.Seek(currentframeNo, seekCmd);
+            PlayManager.Seek(currentframeNo, MovieCommand.IPC_CMD_SEEK);
             SetSliderBLeft(m_currentFrameCount);
         }
 
@@ -2648,12 +2627,11 @@ namespace MovieMaker.SplitTrimModule
         /// </summary>
         private void UpdateScrollViewHoffset(double realHoffset, ScrollViewer scrollViewer)
         {
-            Point p = new Point(realHoffset, 0);
             double rightMax = scrollViewer.HorizontalOffset + scrollViewer.ViewportWidth;
             double leftMax = scrollViewer.HorizontalOffset - scrollViewer.ViewportWidth;
-            if (p.X > rightMax || p.X < leftMax)
+            if (realHoffset > rightMax || realHoffset < leftMax)
             {
-                scrollViewer.ScrollToHorizontalOffset(p.X);
+                scrollViewer.ScrollToHorizontalOffset(realHoffset);
 
                 if (this.IsSplit == Visibility.Visible)
                 {

@@ -214,7 +214,7 @@ namespace MovieMaker.SplitTrimModule
                         var frameIn = int.Parse(this.ClipContent.In);
                         // The Guid makes every file name new, so this snapshot is never taken from
                         // the cache. ClipContent.In must parse as an integer or the task faults.
-                        string strKey = $"{Guid.NewGuid().ToString()}_{frameIn}";
+                        string strKey = $"{Guid.NewGuid()}_{frameIn}";
                         var tmpFolder = Path.Combine(PathUtils.CachePath, "SplitThumbCache");
                         if (!Directory.Exists(tmpFolder))
                         {
